@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using KSP.UI.Screens;
 using System.Linq;
-using Firefly;
 
 namespace Blueshift
 {

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Expansions.Missions.Editor;
 using HarmonyLib;
 using KSP.Localization;
-using Firefly;
 using UnityEngine;
 
 namespace Blueshift
@@ -25,6 +24,19 @@ namespace Blueshift
             {
                 __result = __result * multiplier;
             }
+        }
+    }
+
+    /// <summary>
+    /// Applies this assembly's Harmony patches, Heft's weight-limit postfix among them, once when
+    /// the game loads.
+    /// </summary>
+    [KSPAddon(KSPAddon.Startup.Instantly, true)]
+    public class RALNELORGraviticsPatcher : MonoBehaviour
+    {
+        private void Awake()
+        {
+            new Harmony("PrivaLin.Blueshift.Gravitics").PatchAll(typeof(RALNELORGraviticsPatcher).Assembly);
         }
     }
 
