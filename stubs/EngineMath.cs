@@ -83,11 +83,6 @@ namespace UnityEngine
 			return squaredLength < Mathf.Epsilon ? vector : vector - planeNormal * (Dot(vector, planeNormal) / squaredLength);
 		}
 
-		public override string ToString()
-		{
-			return ToString("F2");
-		}
-
 		public string ToString(string format)
 		{
 			return "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ", " + z.ToString(format, CultureInfo.InvariantCulture) + ")";
@@ -192,11 +187,6 @@ namespace UnityEngine
 		public static Color operator *(Color color, float factor)
 		{
 			return new Color(color.r * factor, color.g * factor, color.b * factor, color.a * factor);
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 		}
 	}
 

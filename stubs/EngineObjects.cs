@@ -41,11 +41,6 @@ namespace UnityEngine
 			return base.GetHashCode();
 		}
 
-		public static implicit operator bool(Object target)
-		{
-			return target != null;
-		}
-
 		public static void Destroy(Object target)
 		{
 			if (target == null)
@@ -97,7 +92,6 @@ namespace UnityEngine
 	public class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
-		private bool activeSelf = true;
 
 		public GameObject(string name)
 		{
@@ -108,15 +102,10 @@ namespace UnityEngine
 		public Transform transform { get; private set; }
 		public int layer { get; set; }
 
-		public bool activeInHierarchy
-		{
-			get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
-		}
-
-		public void SetActive(bool value)
-		{
-			activeSelf = value;
-		}
+		/// <summary>
+		/// Nothing in the stand-in's scenes is ever deactivated.
+		/// </summary>
+		public bool activeInHierarchy { get { return !destroyed; } }
 
 		public T AddComponent<T>() where T : Component
 		{
@@ -175,16 +164,12 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class
 		{
 			var found = new List<T>();
-			collect(transform, includeInactive, found);
+			collect(transform, found);
 			return found.ToArray();
 		}
 
-		private static void collect<T>(Transform node, bool includeInactive, List<T> found) where T : class
+		private static void collect<T>(Transform node, List<T> found) where T : class
 		{
-			if (!includeInactive && !node.gameObject.activeInHierarchy)
-			{
-				return;
-			}
 			foreach (var component in node.gameObject.components)
 			{
 				var match = component as T;
@@ -195,7 +180,7 @@ namespace UnityEngine
 			}
 			foreach (var child in node.children)
 			{
-				collect(child, includeInactive, found);
+				collect(child, found);
 			}
 		}
 	}

@@ -46,11 +46,6 @@ namespace UnityEngine
 		{
 			colors[propertyName] = color;
 		}
-
-		public Color GetColor(string propertyName)
-		{
-			return colors[propertyName];
-		}
 	}
 
 	public class Renderer : Component
@@ -203,20 +198,19 @@ namespace UnityEngine
 		/// </summary>
 		public readonly List<EmitParams> particles = new List<EmitParams>();
 
-		public bool isPlaying { get; private set; }
-		public int particleCount { get { return particles.Count; } }
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
 		public ShapeModule shape { get { return new ShapeModule(this); } }
 
+		/// <summary>
+		/// The plug-in emits every particle itself, so playing adds none here.
+		/// </summary>
 		public void Play(bool withChildren)
 		{
-			isPlaying = true;
 		}
 
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
 		{
-			isPlaying = false;
 			if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
 			{
 				particles.Clear();

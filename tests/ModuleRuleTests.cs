@@ -34,6 +34,12 @@ namespace Blueshift.Tests
 			Assert.True(gravitics.pushCooldownEndUT > 0d && gravitics.levitateCooldownEndUT > 0d && gravitics.heftCooldownEndUT > 0d);
 			Assert.Equal(EVAConstructionModeEditor.BaseWeightLimit, EVAConstructionModeEditor.CombinedConstructionWeightLimit);
 			Assert.False(effect<RALNELORGravioliumBeam>("Graviolium Field Beam").IsPlaying);
+
+			gravitics.ToggleResonator();
+			kerbal.deactivate();
+			Assert.False(gravitics.graviticsEnabled);
+			gravitics.ToggleResonator();
+			Assert.False(gravitics.graviticsEnabled);
 		}
 
 		[Fact]
