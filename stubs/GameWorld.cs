@@ -444,10 +444,14 @@ public static class StandInHost
 		foreach (var vessel in FlightGlobals.VesselsLoaded)
 		{
 			var up = -((Vector3)vessel.graviticAcceleration).normalized;
+			if (!vessel.LandedOrSplashed || up == Vector3.zero)
+			{
+				continue;
+			}
 			foreach (var vesselPart in vessel.parts)
 			{
 				var body = vesselPart.rb;
-				if (body == null || !vessel.LandedOrSplashed || up == Vector3.zero)
+				if (body == null)
 				{
 					continue;
 				}
