@@ -876,6 +876,9 @@ namespace Blueshift
 					Planetarium.GetUniversalTime() + Math.Max(0d, cooldown);
 			}
 
+			// A hovered target captured the field's highlight, so it is released first and the
+			// field's restore has the last word.
+			clearHoveredPart();
 			for (var index = 0; index < suspensionFieldTargets.Count; index++)
 			{
 				restoreSuspensionFieldTarget(suspensionFieldTargets[index]);

@@ -71,8 +71,10 @@ namespace Blueshift.Tests
 			var heavy = addTarget("heavy", 6f, new Vector3(-3f, 0f, 3f));
 			var far = addTarget("far", 1f, new Vector3(0f, 0f, 10f));
 
+			gravitics.powerPush = true;
 			gravitics.powerSuspensionField = true;
 			StandInHost.RunFrame();
+			Mouse.HoveredPart = medium;
 			foreach (var held in new[] { light, medium })
 			{
 				Assert.Equal(Part.HighlightType.AlwaysOn, held.highlightType);
@@ -88,6 +90,9 @@ namespace Blueshift.Tests
 			Assert.Equal(Part.HighlightType.OnMouseOver, light.highlightType);
 			var work = frames * 0.02f * (1d + Math.Pow(2d, 1.5d)) * (9.81f / 9.80665f);
 			Assert.Equal(5d + 0.5d * work, remaining(gravitics.suspensionFieldCooldownEndUT), 3);
+			Mouse.HoveredPart = null;
+			StandInHost.RunFrame();
+			Assert.Equal(Part.HighlightType.OnMouseOver, medium.highlightType);
 
 			startGravitics(5).powerSuspensionField = true;
 			StandInHost.RunFrame();
