@@ -60,7 +60,7 @@ namespace Blueshift
 		public float pushBaseCooldown = 15f;
 		[KSPField]
 		public float pushCooldownPerSecond = 2f;
-		private readonly GravioliumBeamSettings pushBeamSettings = new GravioliumBeamSettings();
+		private readonly GravioliumBeamSettings gravioliumBeamSettings = new GravioliumBeamSettings();
 		private readonly GravioliumStarburstSettings pushStarburstSettings = new GravioliumStarburstSettings();
 		[KSPField(guiActive = false, guiActiveEditor = false, isPersistant = true, guiName = "#LOC_BLUESHIFT_evaGraviticsPowerPull", groupName = GraviticsGroupName, groupDisplayName = "#LOC_BLUESHIFT_evaGraviticsGroup")]
 		[UI_Toggle(enabledText = "#LOC_BLUESHIFT_enabled", disabledText = "#LOC_BLUESHIFT_disabled")]
@@ -231,7 +231,7 @@ namespace Blueshift
 				return;
 			}
 
-			pushBeamSettings.Load(node.GetNode(GravioliumBeamFXNodeName));
+			gravioliumBeamSettings.Load(node.GetNode(GravioliumBeamFXNodeName));
 			pushStarburstSettings.Load(node.GetNode(GravioliumStarburstFXNodeName));
 		}
 
@@ -675,10 +675,10 @@ namespace Blueshift
 				liftVelocityResponseTime,
 				liftMaxCorrectionAcceleration);
 			var localGravity = (float)liftTarget.vessel.graviticAcceleration.magnitude;
-			var lAcceleration = calculateGravityCompensatedAcceleration(
+			var acceleration = calculateGravityCompensatedAcceleration(
 				localGravity,
 				correctionAcceleration);
-			applyVesselAcceleration(liftTarget.vessel, liftDirection, lAcceleration);
+			applyVesselAcceleration(liftTarget.vessel, liftDirection, acceleration);
 			showLiftBeam();
 
 			liftActiveDuration += Time.fixedDeltaTime;
@@ -1393,7 +1393,7 @@ namespace Blueshift
 			}
 
 			var vesselMass = Mathf.Max(pushTarget.vessel.GetTotalMass(), 0.0001f);
-			var equivalentRagdollDelta = launchForce / vesselMass;
+			var ragdollAcceleration = launchForce / vesselMass;
 			// The impulse was spread over the vessel mass as a force per frame. Dividing by mass
 			// here gives an acceleration, so every live ragdoll rigidbody gets the same
 			// acceleration whatever its own mass. The 0.0001 floor keeps a zero-mass vessel from
@@ -1432,7 +1432,7 @@ namespace Blueshift
 				}
 
 				ragdollNode.rb.WakeUp();
-				ragdollNode.rb.AddForce(equivalentRagdollDelta, ForceMode.Acceleration);
+				ragdollNode.rb.AddForce(ragdollAcceleration, ForceMode.Acceleration);
 				appliedRagdollNodes++;
 			}
 
@@ -1823,9 +1823,9 @@ namespace Blueshift
 			float maximumCorrectionAcceleration)
 		{
 			var normalizedForce = Mathf.Clamp01(forcePercent / 100f);
-			var inducedTargetSpeed = configuredTargetSpeed * normalizedForce;
+			var forceAdjustedTargetSpeed = configuredTargetSpeed * normalizedForce;
 			var correctionAcceleration =
-				(inducedTargetSpeed - currentUpwardSpeed) / responseTime;
+				(forceAdjustedTargetSpeed - currentUpwardSpeed) / responseTime;
 			return Mathf.Clamp(
 				correctionAcceleration,
 				-maximumCorrectionAcceleration,
@@ -2359,7 +2359,7 @@ namespace Blueshift
 					Vector3.zero,
 					pushTarget.transform,
 					pushBeamTargetOffset,
-					pushBeamSettings);
+					gravioliumBeamSettings);
 			}
 		}
 
@@ -2459,7 +2459,7 @@ namespace Blueshift
 					Vector3.zero,
 					liftTarget.transform,
 					liftBeamTargetOffset,
-					pushBeamSettings);
+					gravioliumBeamSettings);
 			}
 		}
 
