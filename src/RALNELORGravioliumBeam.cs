@@ -342,8 +342,7 @@ namespace Blueshift
         private void initializeMotes()
         {
             if (moteRenderers == null) return;
-            int enabledMoteCount = moteRenderers.Length;
-            for (int index = 0; index < enabledMoteCount; index++) {
+            for (int index = 0; index < moteRenderers.Length; index++) {
                 // Stepping by the golden-ratio fraction spreads the starts across the beam. For
                 // example, indices 0 to 2 start near 0.618, 0.236 and 0.854.
                 float evenStart = (index + 1) * 0.618034f;

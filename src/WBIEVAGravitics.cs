@@ -769,7 +769,7 @@ namespace Blueshift
 				// cooldown of about 6.4 s.
 				var massCostFactor = Math.Pow(
 					sustainedMass,
-					(double)suspensionFieldCooldownMassExponent);
+					suspensionFieldCooldownMassExponent);
 				var gravityCostFactor =
 					localGravity / suspensionFieldCooldownReferenceGravity;
 				suspensionFieldCooldownWork +=
@@ -2040,7 +2040,7 @@ namespace Blueshift
 			var normalizedGravity = Math.Max(0d, localGravity) / liftCooldownReferenceGravity;
 			var massCostFactor = Math.Pow(
 				Math.Max(0d, targetMass),
-				(double)liftCooldownMassExponent);
+				liftCooldownMassExponent);
 			return liftBaseCooldown + liftCooldownPerSecond * activeDuration *
 				massCostFactor * normalizedGravity;
 		}
