@@ -1,7 +1,4 @@
-using System;
 using UnityEngine;
-using KSP.UI.Screens;
-using System.Linq;
 
 namespace Blueshift
 {

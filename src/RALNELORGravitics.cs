@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.Reflection.Emit;
-using System.Xml.Serialization;
 using Expansions.Missions.Editor;
 using HarmonyLib;
-using KSP.Localization;
 using UnityEngine;
 
 namespace Blueshift
