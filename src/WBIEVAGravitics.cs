@@ -1970,7 +1970,7 @@ namespace Blueshift
 			return Localizer.Format("#LOC_BLUESHIFT_evaGraviticsDesc");
 		}
 
-		[KSPEvent(guiActive = true, guiActiveEditor = false, groupName = GraviticsGroupName, groupDisplayName = "#LOC_BLUESHIFT_evaGraviticsGroup", guiName = "#LOC_BLUESHIFT_evaGraviticsEnable")]
+		[KSPEvent(guiActive = true, guiActiveEditor = false, groupName = GraviticsGroupName, groupDisplayName = "#LOC_BLUESHIFT_evaGraviticsGroup", guiName = EnableEventName)]
 		public void ToggleResonator()
 		{
 			if (!HighLogic.LoadedSceneIsFlight || !kerbalGearIsActive)
